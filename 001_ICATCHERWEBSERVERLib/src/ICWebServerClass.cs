@@ -103,5 +103,10 @@ namespace ICATCHERWEBSERVERLib {
         [DispId(22)]
         [return: MarshalAs(UnmanagedType.Struct)]
         public virtual extern object DetachToProcess(int Socket, int pid);
+
+        public virtual extern event _IICWebServerEvents_RequestEventHandler Request;
+        public virtual extern event _IICWebServerEvents_ErrorEventHandler Error;
+        public virtual extern event _IICWebServerEvents_EndStreamEventHandler EndStream;
+        public virtual extern event _IICWebServerEvents_RequestIndirectEventHandler RequestIndirect;
     }
 }

@@ -23,5 +23,9 @@ namespace ICATCHERWEBSERVERLib {
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(3)]
         void SendByteData(int Socket, int DataType, [MarshalAs(UnmanagedType.Struct)] ref object pByte);
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [SpecialName]
+        [DispId(4)]
+        int get_BufferEmpty(int Socket);
     }
 }

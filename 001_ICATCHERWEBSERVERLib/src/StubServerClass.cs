@@ -21,5 +21,9 @@ namespace ICATCHERWEBSERVERLib {
         [MethodImpl(MethodImplOptions.InternalCall)]
         [DispId(3)]
         public virtual extern void SendByteData(int Socket, int DataType, [MarshalAs(UnmanagedType.Struct)] ref object pByte);
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        [SpecialName]
+        [DispId(4)]
+        public virtual extern int get_BufferEmpty(int Socket);
     }
 }

@@ -389,13 +389,13 @@ namespace dorraNo.Console.Playback
         /// <param name="count">The number of seeks to perform.</param>
         public override void Seek(PlaybackDirection direction, bool keyFrame, uint count)
         {
-            // Keyframe stepping uses the NEXT2K/PREV2K commands only on high-frame-rate sources;
+            // Keyframe stepping uses the NEXTIFRAME/PREVIFRAME commands only on high-frame-rate sources;
             // everywhere else keyFrame is ignored and single frames are stepped.
             PlaybackCommand command;
             if (keyFrame && HasCapability(PlaybackCaps.PLAYBACK_HIGH_FRAMERATE))
-                command = direction == PlaybackDirection.Forward ? PlaybackCommand.PLAY_NEXT2K : PlaybackCommand.PLAY_PREV2K;
+                command = direction == PlaybackDirection.Forward ? PlaybackCommand.PLAY_NEXTIFRAME : PlaybackCommand.PLAY_PREVIFRAME;
             else
-                command = direction == PlaybackDirection.Forward ? PlaybackCommand.PLAY_NEXT : PlaybackCommand.PLAY_PREV;
+                command = direction == PlaybackDirection.Forward ? PlaybackCommand.PLAY_NEXTFRAME : PlaybackCommand.PLAY_PREVFRAME;
             // A failing step ends the loop silently, so fewer than count steps may happen, for
             // example at the end of the video.
             try

@@ -1,0 +1,34 @@
+#pragma warning disable 1591, 0465
+
+namespace ICSyncPlaybackLib {
+
+    using System;
+    using System.Runtime.InteropServices;
+
+    internal sealed partial class _IPlaybackTrackerEvents_EventProvider {
+
+        /// <summary>
+        /// Unadvises every sink still attached and releases the connection point; Dispose calls
+        /// it directly.
+        /// </summary>
+        public void Finalize() {
+            try {
+                lock (this) {
+                    if (m_ConnectionPoint == null) {
+                        return;
+                    }
+                    foreach (_IPlaybackTrackerEvents_SinkHelper sinkHelper in m_aEventSinkHelpers) {
+                        m_ConnectionPoint.Unadvise(sinkHelper.m_dwCookie);
+                    }
+                    Marshal.ReleaseComObject(m_ConnectionPoint);
+                    m_ConnectionPoint = null;
+                    m_aEventSinkHelpers = null;
+                }
+            }
+            catch (Exception) {
+            }
+        }
+    }
+}
+
+#pragma warning restore 1591, 0465
