@@ -267,14 +267,14 @@ namespace dorraNo.Console.Playback.Server
 
                 case PlaybackAction.SeekFrameNext:
                 case PlaybackAction.SeekFramePrevious:
-                    PlaybackDirection forwards = action == PlaybackAction.SeekFrameNext ? PlaybackDirection.Forwards : PlaybackDirection.Backwards;
-                    if (forwards == PlaybackDirection.Forwards && pastFirst) pastFirst = false;
+                    PlaybackDirection forwards = action == PlaybackAction.SeekFrameNext ? PlaybackDirection.Forward : PlaybackDirection.Backward;
+                    if (forwards == PlaybackDirection.Forward && pastFirst) pastFirst = false;
                     else
-                    if (forwards == PlaybackDirection.Backwards && pastLast) pastLast = false;
+                    if (forwards == PlaybackDirection.Backward && pastLast) pastLast = false;
                     else
                     if (playback.IsAtEnd(forwards))
                     {
-                        if (forwards == PlaybackDirection.Forwards) pastLast = true;
+                        if (forwards == PlaybackDirection.Forward) pastLast = true;
                         else pastFirst = true;
                     }
                     else
@@ -290,7 +290,7 @@ namespace dorraNo.Console.Playback.Server
 
                 case PlaybackAction.SeekEndFirst:
                 case PlaybackAction.SeekEndLast:
-                    playback.SeekEnd(action == PlaybackAction.SeekEndFirst ? PlaybackDirection.Backwards : PlaybackDirection.Forwards);
+                    playback.SeekEnd(action == PlaybackAction.SeekEndFirst ? PlaybackDirection.Backward : PlaybackDirection.Forward);
                     pastFirst = false;
                     pastLast = false;
                     streamEncoderReset = true;
@@ -307,7 +307,7 @@ namespace dorraNo.Console.Playback.Server
 
                 case PlaybackAction.PlayForwards:
                 case PlaybackAction.PlayBackwards:
-                    playingDirection = action == PlaybackAction.PlayForwards ? PlaybackDirection.Forwards : PlaybackDirection.Backwards;
+                    playingDirection = action == PlaybackAction.PlayForwards ? PlaybackDirection.Forward : PlaybackDirection.Backward;
                     playing = true;
                     frameTimer.Change(10, -1);
                     break;
@@ -333,7 +333,7 @@ namespace dorraNo.Console.Playback.Server
         {
             if ((streamTypesSupported & StreamTypes.H264) != 0 &&
                 playback != null && 
-                (playback.Capabilities & PlaybackCapabilities.H264) != 0) streamType = StreamTypes.H264;
+                (playback.Capabilities & PlaybackCapabilities.RealTimeH264Stream) != 0) streamType = StreamTypes.H264;
             else
             if ((streamTypesSupported & StreamTypes.iPeg) != 0) streamType = StreamTypes.iPeg;
             else
@@ -381,7 +381,7 @@ namespace dorraNo.Console.Playback.Server
                 }
             }
             else
-            if (playback != null && (playback.Capabilities & PlaybackCapabilities.Video) == 0)
+            if (playback != null && (playback.Capabilities & PlaybackCapabilities.HighFrameRate) == 0)
             {
                 switch (speed)
                 {
@@ -457,13 +457,13 @@ namespace dorraNo.Console.Playback.Server
                 }
                 else if (playing && frameReleased)
                 {
-                    if (playingDirection == PlaybackDirection.Forwards && pastFirst) pastFirst = false;
+                    if (playingDirection == PlaybackDirection.Forward && pastFirst) pastFirst = false;
                     else
-                    if (playingDirection == PlaybackDirection.Backwards && pastLast) pastLast = false;
+                    if (playingDirection == PlaybackDirection.Backward && pastLast) pastLast = false;
                     else
                     if (playback.IsAtEnd(playingDirection))
                     {
-                        if (playingDirection == PlaybackDirection.Forwards) pastLast = true;
+                        if (playingDirection == PlaybackDirection.Forward) pastLast = true;
                         else pastFirst = true;
                         playing = false;
                         streamSendKeepAlive = true;
@@ -523,7 +523,7 @@ namespace dorraNo.Console.Playback.Server
                     string frameTypeHeader;
                     if (streamType == StreamTypes.H264)
                     {
-                        replyData = playback.GetImageData(ImageFormat.ASFStream);
+                        replyData = playback.GetImageData(ImageFormat.H264);
                         feedSize = playback.Size;
                         frameTypeHeader = "image/h264";
                     }
@@ -729,7 +729,7 @@ namespace dorraNo.Console.Playback.Server
             }
             catch
             {
-                byte[] data = playback.GetImageData(ImageFormat.Bmp);
+                byte[] data = playback.GetImageData(ImageFormat.PackedDIB);
                 GCHandle gch = GCHandle.Alloc(data, GCHandleType.Pinned);
                 BitmapData bd = new BitmapData();
                 using (BinaryReader br = new BinaryReader(new MemoryStream(data)))
