@@ -156,6 +156,9 @@ namespace dorraNo.Tests
             playback.NewTime += (s, e) => times.Add(e.Time);
             playback.Stopped += (s, e) => stopped = e;
             playback.Speed = 4;
+            // The play timer runs on this thread's message queue, as on a program's UI thread;
+            // Mono starts no timer for a thread that has none yet.
+            Application.DoEvents();
             playback.Play();
 
             DateTime deadline = DateTime.Now.AddSeconds(10);

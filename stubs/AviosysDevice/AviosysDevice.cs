@@ -75,12 +75,19 @@ namespace Stubs.Aviosys
                 {
                     return;
                 }
-                string query = context.Request.RawUrl;
-                string command = query.Contains("CMD=") ? query.Substring(query.IndexOf("CMD=") + 4) : string.Empty;
-                byte[] reply = Encoding.ASCII.GetBytes("<html>" + Answer(Uri.UnescapeDataString(command)) + "</html>");
-                context.Response.ContentType = "text/html";
-                context.Response.OutputStream.Write(reply, 0, reply.Length);
-                context.Response.Close();
+                try
+                {
+                    string query = context.Request.RawUrl;
+                    string command = query.Contains("CMD=") ? query.Substring(query.IndexOf("CMD=") + 4) : string.Empty;
+                    byte[] reply = Encoding.ASCII.GetBytes("<html>" + Answer(Uri.UnescapeDataString(command)) + "</html>");
+                    context.Response.ContentType = "text/html";
+                    context.Response.OutputStream.Write(reply, 0, reply.Length);
+                    context.Response.Close();
+                }
+                catch (Exception)
+                {
+                    // The device was switched off while answering.
+                }
             }
         }
 

@@ -22,6 +22,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using dorraNo.Console.Playback.Server;
 using dorraNo.Utils;
@@ -291,7 +292,7 @@ namespace Stubs.Console
 
         private static void Reply(NetworkStream client, int code, string contentType, byte[] body)
         {
-            byte[] header = Encoding.ASCII.GetBytes("HTTP/1.1 " + code + " " + ((HttpStatusCode)code) + "\r\nContent-Type: " + contentType +
+            byte[] header = Encoding.ASCII.GetBytes("HTTP/1.1 " + code + " " + Regex.Replace(((HttpStatusCode)code).ToString(), "(?<=[a-z])(?=[A-Z])", " ") + "\r\nContent-Type: " + contentType +
                 "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
             client.Write(header, 0, header.Length);
             client.Write(body, 0, body.Length);

@@ -10,6 +10,7 @@ namespace dorraNo.Utils.Communication
     public abstract class NamedPipe : Stream
     {
         protected PipeStream pipe;
+        private bool disposed;
 
         public override bool CanRead { get { return pipe.CanRead; } }
         public override bool CanSeek { get { return false; } }
@@ -31,9 +32,23 @@ namespace dorraNo.Utils.Communication
             return pipe.BeginRead(buffer, offset, count, callback, state);
         }
 
+        /// <summary>
+        /// A read still pending when the pipe is disposed ends as the end of the stream.
+        /// </summary>
         public override int EndRead(IAsyncResult asyncResult)
         {
-            return pipe.EndRead(asyncResult);
+            try
+            {
+                return pipe.EndRead(asyncResult);
+            }
+            catch (ObjectDisposedException)
+            {
+                if (!disposed)
+                {
+                    throw;
+                }
+                return 0;
+            }
         }
 
         public override void Write(byte[] buffer, int offset, int count)
@@ -60,6 +75,7 @@ namespace dorraNo.Utils.Communication
         {
             if (disposing)
             {
+                disposed = true;
                 pipe.Dispose();
             }
             base.Dispose(disposing);
