@@ -158,7 +158,7 @@ namespace dorraNo.Tests
         {
             using (ConsoleSession session = new ConsoleSession(folder, Day))
             {
-                Process server = session.Console.ServerProcess(session.ID);
+                Process server = Assert.Single(session.Console.ServerProcesses);
                 Assert.False(server.HasExited);
                 session.Playback("closesession");
                 Assert.True(server.WaitForExit(10000));

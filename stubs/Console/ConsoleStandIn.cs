@@ -45,14 +45,16 @@ namespace Stubs.Console
         }
 
         /// <summary>
-        /// The playback server process of a session, while the session is open.
+        /// The playback server processes of the open sessions.
         /// </summary>
-        public Process ServerProcess(int sessionID)
+        public Process[] ServerProcesses
         {
-            lock (sessions)
+            get
             {
-                Session session;
-                return sessions.TryGetValue(sessionID, out session) ? session.Process : null;
+                lock (sessions)
+                {
+                    return sessions.Values.Select(session => session.Process).ToArray();
+                }
             }
         }
 

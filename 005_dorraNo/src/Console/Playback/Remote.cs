@@ -630,7 +630,7 @@ namespace dorraNo.Console.Playback
 						headers["Content-Type"],
 						headers["X-FrameTime"],
 						headers["X-FrameControl"],
-						headers["X-FrameIndex"] });
+						headers.ContainsKey("X-FrameIndex") ? headers["X-FrameIndex"] : string.Empty });
 					break;
 				case "AtEnd":
 					mainContext.Send(NewEndFrame, null);
