@@ -150,27 +150,21 @@ namespace dorraNo.Tests
         [Fact]
         public void PlayingOnItsTimerStopsAtTheEnd()
         {
-            Playback playback = Open();
-            List<DateTime> times = new List<DateTime>();
-            StoppedEventArgs stopped = null;
-            playback.NewTime += (s, e) => times.Add(e.Time);
-            playback.Stopped += (s, e) => stopped = e;
-            playback.Speed = 4;
-            // The play timer runs on this thread's message queue, as on a program's UI thread;
-            // Mono starts no timer for a thread that has none yet.
-            Application.DoEvents();
-            playback.Play();
-
-            DateTime deadline = DateTime.Now.AddSeconds(10);
-            while (stopped == null && DateTime.Now < deadline)
+            Gui.Run(() =>
             {
-                Application.DoEvents();
-                Thread.Sleep(5);
-            }
-            Assert.NotNull(stopped);
-            Assert.True(stopped.ReachedEnd);
-            Assert.Equal(Day.Add(T(13, 5, 2, 3)), times.Last());
-            Assert.Equal(3, times.Count);
+                Playback playback = Open();
+                List<DateTime> times = new List<DateTime>();
+                StoppedEventArgs stopped = null;
+                playback.NewTime += (s, e) => times.Add(e.Time);
+                playback.Stopped += (s, e) => stopped = e;
+                playback.Speed = 4;
+                playback.Play();
+
+                Assert.True(Gui.Pump(() => stopped != null));
+                Assert.True(stopped.ReachedEnd);
+                Assert.Equal(Day.Add(T(13, 5, 2, 3)), times.Last());
+                Assert.Equal(3, times.Count);
+            });
         }
 
         [Fact]

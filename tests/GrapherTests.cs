@@ -109,54 +109,59 @@ namespace dorraNo.Tests
         [Fact]
         public void TheWindowPlotsTickedSourcesOverTheChosenPeriod()
         {
-            Program.LoadGraphSources.Clear();
-            Program.LoadGraphSources.Add(new GraphInfo(typeof(IODeviceDataLog), "6"));
-            using (GraphView view = new GraphView())
+            Gui.Run(() =>
             {
-                view.WindowState = FormWindowState.Normal;
-                view.Show();
-                Application.DoEvents();
-                GraphPane pane = Field<ZedGraphControl>(view, "graph").GraphPane;
-                Dictionary<IGraphDataSource, GraphSeries> series = Field<Dictionary<IGraphDataSource, GraphSeries>>(view, "seriesItems");
-                Assert.True(Node(view, "Tank level").Checked);
-                Assert.Equal("colour0", Node(view, "Tank level").ImageKey);
-                Assert.Single(series);
+                Program.LoadGraphSources.Clear();
+                Program.LoadGraphSources.Add(new GraphInfo(typeof(IODeviceDataLog), "6"));
+                using (GraphView view = new GraphView())
+                {
+                    view.WindowState = FormWindowState.Normal;
+                    view.Show();
+                    Application.DoEvents();
+                    GraphPane pane = Field<ZedGraphControl>(view, "graph").GraphPane;
+                    Dictionary<IGraphDataSource, GraphSeries> series = Field<Dictionary<IGraphDataSource, GraphSeries>>(view, "seriesItems");
+                    Assert.True(Node(view, "Tank level").Checked);
+                    Assert.Equal("colour0", Node(view, "Tank level").ImageKey);
+                    Assert.Single(series);
 
-                DateTimePicker end = Field<DateTimePicker>(view, "datePicker");
-                ComboBox period = Field<ComboBox>(view, "datePeriod");
-                end.Value = Jan2.AddDays(1);
-                period.SelectedIndex = 1;
-                Assert.Equal(Jan2.AddDays(-5), Field<DateTime>(view, "startDate"));
-                Assert.Equal(Jan2.AddDays(1), Field<DateTime>(view, "endDate"));
-                Assert.Equal(Jan2.AddDays(-5).ToOADate(), pane.XAxis.Scale.Min);
-                Assert.Equal(3, Assert.Single(pane.CurveList).Points.Count);
-                period.SelectedIndex = 3;
-                Assert.Equal(Jan2.AddDays(-29), Field<DateTime>(view, "startDate"));
-                period.SelectedIndex = 4;
-                Field<DateTimePicker>(view, "datePicker2").Value = Jan2.AddDays(4);
-                Assert.Equal(Jan2.AddDays(1), Field<DateTime>(view, "startDate"));
-                Assert.Equal(Jan2.AddDays(4), Field<DateTime>(view, "endDate"));
-                period.SelectedIndex = 0;
-                Assert.Equal(Jan2.AddDays(1), Field<DateTime>(view, "startDate"));
+                    DateTimePicker end = Field<DateTimePicker>(view, "datePicker");
+                    ComboBox period = Field<ComboBox>(view, "datePeriod");
+                    end.Value = Jan2.AddDays(1);
+                    period.SelectedIndex = 1;
+                    Assert.Equal(Jan2.AddDays(-5), Field<DateTime>(view, "startDate"));
+                    Assert.Equal(Jan2.AddDays(1), Field<DateTime>(view, "endDate"));
+                    Assert.Equal(Jan2.AddDays(-5).ToOADate(), pane.XAxis.Scale.Min);
+                    Assert.Equal(3, Assert.Single(pane.CurveList).Points.Count);
+                    period.SelectedIndex = 3;
+                    Assert.Equal(Jan2.AddDays(-29), Field<DateTime>(view, "startDate"));
+                    period.SelectedIndex = 4;
+                    Field<DateTimePicker>(view, "datePicker2").Value = Jan2.AddDays(4);
+                    Assert.Equal(Jan2.AddDays(1), Field<DateTime>(view, "startDate"));
+                    Assert.Equal(Jan2.AddDays(4), Field<DateTime>(view, "endDate"));
+                    period.SelectedIndex = 0;
+                    Assert.Equal(Jan2.AddDays(1), Field<DateTime>(view, "startDate"));
 
-                Node(view, "Pump").Checked = true;
-                Assert.True(pane.Y2Axis.IsVisible);
-                Assert.Equal(new[] { Jan2, Jan2.AddDays(1), Jan2, Jan2.AddDays(2) }, Field<DateTimePicker>(view, "datePicker").GetType().GetProperty("BoldedDates").GetValue(end));
-                Node(view, "Pump").Checked = false;
-                Assert.False(pane.Y2Axis.IsVisible);
-                Assert.Single(series);
+                    Node(view, "Pump").Checked = true;
+                    Assert.True(pane.Y2Axis.IsVisible);
+                    Assert.Equal(new[] { Jan2, Jan2.AddDays(1), Jan2, Jan2.AddDays(2) }, Field<DateTimePicker>(view, "datePicker").GetType().GetProperty("BoldedDates").GetValue(end));
+                    Node(view, "Pump").Checked = false;
+                    Assert.False(pane.Y2Axis.IsVisible);
+                    Assert.Single(series);
 
-                Field<RadioButton>(view, "styleBar").Checked = true;
-                Assert.IsType<BarItem>(Assert.Single(pane.CurveList));
-                Field<RadioButton>(view, "styleLine").Checked = true;
-                Assert.IsType<LineItem>(Assert.Single(pane.CurveList));
+                    Field<RadioButton>(view, "styleBar").Checked = true;
+                    BarItem bars = Assert.IsType<BarItem>(Assert.Single(pane.CurveList));
+                    Assert.Equal("Tank level, 2026-01-03, 1", typeof(GraphView).GetMethod("graph_PointValueEvent", BindingFlags.Instance | BindingFlags.NonPublic)
+                        .Invoke(view, new object[] { null, pane, bars, 0 }));
+                    Field<RadioButton>(view, "styleLine").Checked = true;
+                    Assert.IsType<LineItem>(Assert.Single(pane.CurveList));
 
-                Node(view, "Tripwire counters").Checked = true;
-                Assert.True(Node(view, "Gate").Checked);
-                Assert.Equal(2, series.Count);
-                view.Close();
-            }
-            Program.LoadGraphSources.Clear();
+                    Node(view, "Tripwire counters").Checked = true;
+                    Assert.True(Node(view, "Gate").Checked);
+                    Assert.Equal(2, series.Count);
+                    view.Close();
+                }
+                Program.LoadGraphSources.Clear();
+            });
         }
 
         private static string RunGrapher(string arguments, out int exitCode)

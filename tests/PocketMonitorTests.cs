@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Net;
+using System.Reflection;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using PocketMonitor;
@@ -23,7 +24,8 @@ namespace dorraNo.Tests
         }
 
         /// <summary>
-        /// Runs the call while closing each message box it shows, and gives their captions.
+        /// Runs the call while closing each message box it shows, and gives their captions and
+        /// texts.
         /// </summary>
         private static List<string> ClosingMessageBoxes(Action call)
         {
@@ -33,7 +35,7 @@ namespace dorraNo.Tests
             {
                 foreach (Form form in Application.OpenForms.Cast<Form>().Where(form => form.GetType().Name == "MessageBoxForm").ToList())
                 {
-                    captions.Add(form.Text);
+                    captions.Add(form.Text + ": " + form.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form));
                     form.Close();
                 }
             };
@@ -98,25 +100,31 @@ namespace dorraNo.Tests
         [Fact]
         public void SourceTypesGiveFeedsAndRejectUnknownTypes()
         {
-            Assert.Throws<KeyNotFoundException>(() => SourceTypes.GetSourceType("XYZ"));
-            Assert.Equal(new[] { "Port 1", "Port 2", "Port 3", "Port 4" }, SourceTypes.GetSourceFeeds("AXS", "http://unused").Select(feed => feed.Name));
-            Assert.Empty(SourceTypes.GetSourceFeeds("SONYC", "http://unused"));
+            Gui.Run(() =>
+            {
+                Assert.Throws<KeyNotFoundException>(() => SourceTypes.GetSourceType("XYZ"));
+                Assert.Equal(new[] { "Port 1", "Port 2", "Port 3", "Port 4" }, SourceTypes.GetSourceFeeds("AXS", "http://unused").Select(feed => feed.Name));
+                Assert.Empty(SourceTypes.GetSourceFeeds("SONYC", "http://unused"));
+            });
         }
 
         [Fact]
         public void IccFeedsComeFromTheConsoleFeedList()
         {
-            ConsoleStandIn console;
-            string url = ConsoleURL(out console);
-            using (console)
+            Gui.Run(() =>
             {
-                List<SourceFeed> feeds = null;
-                Assert.Equal(new[] { "Feeds" }, ClosingMessageBoxes(() => feeds = SourceTypes.GetSourceFeeds("ICC", url)));
-                Assert.Equal(new[] { "1", "2" }, feeds.Select(feed => feed.ID));
+                ConsoleStandIn console;
+                string url = ConsoleURL(out console);
+                using (console)
+                {
+                    List<SourceFeed> feeds = null;
+                    Assert.Equal(new[] { "Feeds: Imported 2 feeds." }, ClosingMessageBoxes(() => feeds = SourceTypes.GetSourceFeeds("ICC", url)));
+                    Assert.Equal(new[] { "1", "2" }, feeds.Select(feed => feed.ID));
 
-                Assert.Equal(new[] { "Feed list" }, ClosingMessageBoxes(() => feeds = SourceTypes.GetSourceFeeds("ICC", url + "/missing")));
-                Assert.Empty(feeds);
-            }
+                    Assert.Equal(new[] { "Feed list: Failed to get the feed list" }, ClosingMessageBoxes(() => feeds = SourceTypes.GetSourceFeeds("ICC", url + "/missing")));
+                    Assert.Empty(feeds);
+                }
+            });
         }
 
         [Fact]
@@ -132,36 +140,73 @@ namespace dorraNo.Tests
         }
 
         [Fact]
+        public void TheSourceDialogSavesASourceWithItsImportedFeeds()
+        {
+            Gui.Run(() =>
+            {
+                ConsoleStandIn console;
+                string url = ConsoleURL(out console);
+                Source source = new Source();
+                using (console)
+                using (SourceForm form = new SourceForm(source))
+                {
+                    Assert.Equal("New video source", form.NameBox.Text);
+                    form.NameBox.Text = "Recorder";
+                    form.TypeList.SelectedItem = SourceTypes.GetSourceType("ICC");
+                    form.UserBox.Text = "viewer";
+                    form.PasswordBox.Text = "pw";
+                    form.HostBox.Text = "127.0.0.1";
+                    form.PortBox.Value = new Uri(url).Port;
+                    ClosingMessageBoxes(() => form.ImportButton_Click(null, EventArgs.Empty));
+                    Assert.Equal(2, form.FeedList.Items.Count);
+                    form.FeedList.Items.RemoveAt(0);
+                    form.OKButton_Click(null, EventArgs.Empty);
+                    Assert.Equal(DialogResult.OK, form.DialogResult);
+                }
+
+                Source saved = new Source(source.ID);
+                Assert.Equal("Recorder", saved.Name);
+                Assert.Equal("ICC", saved.Type);
+                Assert.Equal("http://viewer:pw@127.0.0.1:" + new Uri(url).Port, saved.URL);
+                Assert.Equal(new[] { "2" }, saved.Feeds.Select(feed => feed.ID));
+                saved.Delete();
+            });
+        }
+
+        [Fact]
         public void TheMainWindowListsSourcesAndShowsASnapshot()
         {
-            ConsoleStandIn console;
-            string url = ConsoleURL(out console);
-            Source source = new Source();
-            using (console)
+            Gui.Run(() =>
             {
-                source.Name = "Console";
-                source.Type = "ICC";
-                source.URL = url;
-                source.Feeds.Add(new SourceFeed("Front", "2"));
-                source.SaveFeeds();
-
-                using (MainForm form = new MainForm())
+                ConsoleStandIn console;
+                string url = ConsoleURL(out console);
+                Source source = new Source();
+                using (console)
                 {
-                    form.Show();
-                    Source listed = form.SourceList.Items.Cast<Source>().Single(item => item.ID == source.ID);
-                    form.SourceList.SelectedItem = listed;
-                    Assert.Equal("Front", form.FeedList.Text);
-                    form.ShowButton_Click(null, EventArgs.Empty);
-                    Assert.Equal(new Size(32, 24), form.Snapshot.Image.Size);
-                    Assert.Equal("Console - Front", form.StatusLabel.Text);
+                    source.Name = "Console";
+                    source.Type = "ICC";
+                    source.URL = url;
+                    source.Feeds.Add(new SourceFeed("Front", "2"));
+                    source.SaveFeeds();
 
-                    listed.Type = "SONYC";
-                    form.ShowButton_Click(null, EventArgs.Empty);
-                    Assert.Null(form.Snapshot.Image);
-                    Assert.Equal("NotFound: Not Found", form.StatusLabel.Text);
+                    using (MainForm form = new MainForm())
+                    {
+                        form.Show();
+                        Source listed = form.SourceList.Items.Cast<Source>().Single(item => item.ID == source.ID);
+                        form.SourceList.SelectedItem = listed;
+                        Assert.Equal("Front", form.FeedList.Text);
+                        form.ShowButton_Click(null, EventArgs.Empty);
+                        Assert.Equal(new Size(32, 24), form.Snapshot.Image.Size);
+                        Assert.Equal("Console - Front", form.StatusLabel.Text);
+
+                        listed.Type = "SONYC";
+                        form.ShowButton_Click(null, EventArgs.Empty);
+                        Assert.Null(form.Snapshot.Image);
+                        Assert.Equal("NotFound: Not Found", form.StatusLabel.Text);
+                    }
                 }
-            }
-            source.Delete();
+                source.Delete();
+            });
         }
     }
 }

@@ -16,30 +16,17 @@ using static dorraNo.Tests.Recording;
 
 namespace dorraNo.Tests
 {
-    public class RemoteTests : IDisposable
+    public class RemoteTests
     {
         private static readonly DateTime Day = new DateTime(2026, 8, 9);
-        private readonly SynchronizationContext previousContext = SynchronizationContext.Current;
         private readonly List<DateTime> times = new List<DateTime>();
         private readonly List<StoppedEventArgs> stops = new List<StoppedEventArgs>();
         private readonly List<Exception> playExceptions = new List<Exception>();
         private bool loaded;
 
         /// <summary>
-        /// Remote runs on a WinForms thread: its frames are sent to the thread's context, which
-        /// the tests pump while they wait.
+        /// Made on the tests' WinForms thread, whose context Remote sends its frames to.
         /// </summary>
-        public RemoteTests()
-        {
-            Application.DoEvents();
-            SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-        }
-
-        public void Dispose()
-        {
-            SynchronizationContext.SetSynchronizationContext(previousContext);
-        }
-
         private Remote Open(string baseURL, RemotePlaybackStreamType type)
         {
             Remote remote = new Remote(baseURL, "1", type);
@@ -50,128 +37,125 @@ namespace dorraNo.Tests
             return remote;
         }
 
-        private static bool Pump(Func<bool> condition, int seconds = 15)
-        {
-            DateTime deadline = DateTime.Now.AddSeconds(seconds);
-            while (!condition())
-            {
-                if (DateTime.Now > deadline) return false;
-                Application.DoEvents();
-                Thread.Sleep(10);
-            }
-            return true;
-        }
-
         [Fact]
         public void ARemoteSessionPlaysSeeksAndClosesOnThePlaybackServer()
         {
-            string folder = NewFolder();
-            TimeSpan[] recorded = { T(10, 0, 0), T(10, 0, 10), T(10, 0, 20), T(10, 1, 0), T(11, 0, 0) };
-            AddDay(folder, Day, recorded);
-            int port = Net.FreePort();
-            using (ConsoleStandIn console = new ConsoleStandIn(port, folder))
+            Gui.Run(() =>
             {
-                Remote remote = Open("http://127.0.0.1:" + port + "/", RemotePlaybackStreamType.Jpeg);
-                remote.Load(Day);
-                Assert.True(Pump(() => loaded));
-                Assert.True(remote.HasImages);
-                Assert.Equal(Day.Add(T(10, 0, 0)), remote.FullTime);
+                string folder = NewFolder();
+                TimeSpan[] recorded = { T(10, 0, 0), T(10, 0, 10), T(10, 0, 20), T(10, 1, 0), T(11, 0, 0) };
+                AddDay(folder, Day, recorded);
+                int port = Net.FreePort();
+                using (ConsoleStandIn console = new ConsoleStandIn(port, folder))
+                {
+                    Remote remote = Open("http://127.0.0.1:" + port + "/", RemotePlaybackStreamType.Jpeg);
+                    remote.Load(Day);
+                    Assert.True(Gui.Pump(() => loaded));
+                    Assert.True(remote.HasImages);
+                    Assert.Equal(Day.Add(T(10, 0, 0)), remote.FullTime);
 
-                remote.Speed = 1;
-                Pump(() => false, 1);
-                times.Clear();
-                remote.Play();
-                Assert.True(Pump(() => stops.Any(stop => stop.ReachedEnd)));
-                Assert.Equal(recorded.Skip(1).Select(time => Day.Add(time)), times.Distinct());
-                remote.Stop();
-                Assert.False(stops.Last().ReachedEnd);
+                    remote.Speed = 1;
+                    Gui.Pump(() => false, 1);
+                    times.Clear();
+                    remote.Play();
+                    Assert.True(Gui.Pump(() => stops.Any(stop => stop.ReachedEnd)));
+                    Assert.Equal(recorded.Skip(1).Select(time => Day.Add(time)), times.Distinct());
+                    remote.Stop();
+                    Assert.False(stops.Last().ReachedEnd);
 
-                remote.SeekEnd(PlaybackDirection.Backward);
-                Assert.True(Pump(() => remote.FullTime == Day.Add(T(10, 0, 0))));
-                remote.Seek(PlaybackDirection.Forward);
-                Assert.True(Pump(() => remote.FullTime == Day.Add(T(10, 0, 10))));
-                remote.SeekEnd(PlaybackDirection.Forward);
-                Assert.True(Pump(() => remote.FullTime == Day.Add(T(11, 0, 0))));
-                remote.Seek(PlaybackDirection.Backward);
-                Assert.True(Pump(() => remote.FullTime == Day.Add(T(10, 1, 0))));
-                remote.Time = T(10, 0, 15);
-                Assert.Equal(Day.Add(T(10, 0, 15)), times.Last());
-                Assert.True(Pump(() => remote.FullTime == Day.Add(T(10, 0, 20))));
+                    remote.SeekEnd(PlaybackDirection.Backward);
+                    Assert.True(Gui.Pump(() => remote.FullTime == Day.Add(T(10, 0, 0))));
+                    remote.Seek(PlaybackDirection.Forward);
+                    Assert.True(Gui.Pump(() => remote.FullTime == Day.Add(T(10, 0, 10))));
+                    remote.SeekEnd(PlaybackDirection.Forward);
+                    Assert.True(Gui.Pump(() => remote.FullTime == Day.Add(T(11, 0, 0))));
+                    remote.Seek(PlaybackDirection.Backward);
+                    Assert.True(Gui.Pump(() => remote.FullTime == Day.Add(T(10, 1, 0))));
+                    remote.Time = T(10, 0, 15);
+                    Assert.Equal(Day.Add(T(10, 0, 15)), times.Last());
+                    Assert.True(Gui.Pump(() => remote.FullTime == Day.Add(T(10, 0, 20))));
 
-                Bitmap timeline = (Bitmap)remote.TimelineImage(new Size(1440, 10));
-                Assert.Equal(new Size(1440, 10), timeline.Size);
-                Assert.Equal(Color.Red.ToArgb(), timeline.GetPixel(600, 9).ToArgb());
-                Assert.Equal(Color.White.ToArgb(), timeline.GetPixel(700, 9).ToArgb());
+                    Bitmap timeline = (Bitmap)remote.TimelineImage(new Size(1440, 10));
+                    Assert.Equal(new Size(1440, 10), timeline.Size);
+                    Assert.Equal(Color.Red.ToArgb(), timeline.GetPixel(600, 9).ToArgb());
+                    Assert.Equal(Color.White.ToArgb(), timeline.GetPixel(700, 9).ToArgb());
 
-                Process server = Assert.Single(console.ServerProcesses);
-                remote.Dispose();
-                Assert.True(server.WaitForExit(10000));
-                Assert.Empty(console.ServerProcesses);
-                Assert.DoesNotContain(playExceptions, error => !(error is RemoteSessionExpiredException));
-            }
+                    Process server = Assert.Single(console.ServerProcesses);
+                    remote.Dispose();
+                    Assert.True(server.WaitForExit(10000));
+                    Assert.Empty(console.ServerProcesses);
+                    Assert.DoesNotContain(playExceptions, error => !(error is RemoteSessionExpiredException));
+                }
+            });
         }
 
         [Fact]
         public void AnHtmlSessionPlaysToItsEndAndReportsStreamFaults()
         {
-            BlockingCollection<string> parts = new BlockingCollection<string>();
-            List<string> requests = new List<string>();
-            using (TestServer server = new TestServer((path, client) =>
+            Gui.Run(() =>
             {
-                lock (requests) requests.Add(path);
-                if (path.StartsWith("/playback/createsession")) return "HTTP/1.1 404 Not Found\r\nContent-Length: 0\r\n\r\n";
-                if (path.StartsWith("/playback/index.htm"))
+                BlockingCollection<string> parts = new BlockingCollection<string>();
+                List<string> requests = new List<string>();
+                using (TestServer server = new TestServer((path, client) =>
                 {
-                    string html = "<html>\r\n  var  ConnectionID   = 77;\r\n  var  ConnectionKey  = \"k3y\";\r\n</html>";
-                    return "HTTP/1.1 200 OK\r\nContent-Length: " + html.Length + "\r\n\r\n" + html;
-                }
-                if (!path.StartsWith("/playback/stream.ipeg")) return "HTTP/1.1 200 OK\r\nContent-Length: 2\r\n\r\nOK";
-                byte[] head = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: multipart/x-mixed-replace;boundary=\"b\"\r\n\r\n");
-                client.Write(head, 0, head.Length);
-                string part;
-                while ((part = parts.Take()) != null)
+                    lock (requests) requests.Add(path);
+                    if (path.StartsWith("/playback/createsession")) return "HTTP/1.1 404 Not Found\r\nConnection: close\r\nContent-Length: 0\r\n\r\n";
+                    if (path.StartsWith("/playback/index.htm"))
+                    {
+                        string html = "<html>\r\n  var  ConnectionID   = 77;\r\n  var  ConnectionKey  = \"k3y\";\r\n</html>";
+                        return "HTTP/1.1 200 OK\r\nConnection: close\r\nContent-Length: " + html.Length + "\r\n\r\n" + html;
+                    }
+                    if (!path.StartsWith("/playback/stream.ipeg")) return "HTTP/1.1 200 OK\r\nConnection: close\r\nContent-Length: 2\r\n\r\nOK";
+                    byte[] head = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: multipart/x-mixed-replace;boundary=\"b\"\r\n\r\n");
+                    client.Write(head, 0, head.Length);
+                    string part;
+                    while ((part = parts.Take()) != null)
+                    {
+                        byte[] data = Encoding.ASCII.GetBytes("--b\r\nContent-Type: image/jpeg\r\nContent-Length: 1\r\nX-FrameType: " + part + "\r\nX-FrameTime: 101500\r\nX-FrameControl: 618804\r\n\r\nx\r\n");
+                        client.Write(data, 0, data.Length);
+                    }
+                    return null;
+                }))
                 {
-                    byte[] data = Encoding.ASCII.GetBytes("--b\r\nContent-Type: image/jpeg\r\nContent-Length: 1\r\nX-FrameType: " + part + "\r\nX-FrameTime: 101500\r\nX-FrameControl: 618804\r\n\r\nx\r\n");
-                    client.Write(data, 0, data.Length);
+                    Remote remote = Open(server.URL, RemotePlaybackStreamType.iPeg);
+                    remote.Load(Day);
+                    parts.Add("Image");
+                    Assert.True(Gui.Pump(() => loaded));
+                    Assert.True(remote.HasImages);
+                    Assert.Equal(Day.Add(T(10, 15, 0)), remote.FullTime);
+                    lock (requests) Assert.Contains(requests, path => path.StartsWith("/playback/stream.ipeg?ID=77&Key=k3y"));
+
+                    remote.Play();
+                    parts.Add("AtEnd");
+                    Assert.True(Gui.Pump(() => stops.Any()));
+                    Assert.True(stops.Single().ReachedEnd);
+
+                    parts.Add("Bogus");
+                    Assert.True(Gui.Pump(() => playExceptions.Any()));
+                    Assert.Equal("Unknown frame type: Bogus", Assert.IsType<PlaybackException>(playExceptions.Single()).Message);
+
+                    parts.Add(null);
+                    Assert.True(Gui.Pump(() => playExceptions.Count == 2));
+                    Assert.IsType<RemoteSessionExpiredException>(playExceptions.Last());
+
+                    remote.Dispose();
+                    lock (requests) Assert.DoesNotContain(requests, path => path.Contains("closesession"));
                 }
-                return null;
-            }))
-            {
-                Remote remote = Open(server.URL, RemotePlaybackStreamType.iPeg);
-                parts.Add("Image");
-                remote.Load(Day);
-                Assert.True(Pump(() => loaded));
-                Assert.True(remote.HasImages);
-                Assert.Equal(Day.Add(T(10, 15, 0)), remote.FullTime);
-                lock (requests) Assert.Contains(requests, path => path.StartsWith("/playback/stream.ipeg?ID=77&Key=k3y"));
-
-                remote.Play();
-                parts.Add("AtEnd");
-                Assert.True(Pump(() => stops.Any()));
-                Assert.True(stops.Single().ReachedEnd);
-
-                parts.Add("Bogus");
-                Assert.True(Pump(() => playExceptions.Any()));
-                Assert.Equal("Unknown frame type: Bogus", Assert.IsType<PlaybackException>(playExceptions.Single()).Message);
-
-                parts.Add(null);
-                Assert.True(Pump(() => playExceptions.Count == 2));
-                Assert.IsType<RemoteSessionExpiredException>(playExceptions.Last());
-
-                remote.Dispose();
-                lock (requests) Assert.DoesNotContain(requests, path => path.Contains("closesession"));
-            }
+            });
         }
 
         [Fact]
         public void AnUnauthorisedFeedCannotBePlayedBack()
         {
-            using (TestServer server = new TestServer((path, client) => "HTTP/1.1 401 Unauthorized\r\nContent-Length: 0\r\n\r\n"))
+            Gui.Run(() =>
             {
-                Remote remote = Open(server.URL, RemotePlaybackStreamType.Jpeg);
-                PlaybackException error = Assert.Throws<PlaybackException>(() => remote.Load(Day));
-                Assert.Equal("You do not have permission to playback this feed.", error.Message);
-            }
+                using (TestServer server = new TestServer((path, client) => "HTTP/1.1 401 Unauthorized\r\nConnection: close\r\nContent-Length: 0\r\n\r\n"))
+                {
+                    Remote remote = Open(server.URL, RemotePlaybackStreamType.Jpeg);
+                    PlaybackException error = Assert.Throws<PlaybackException>(() => remote.Load(Day));
+                    Assert.Equal("You do not have permission to playback this feed.", error.Message);
+                }
+            });
         }
 
         /// <summary>
