@@ -102,7 +102,7 @@ namespace Stubs.Console
             {
                 case "feedlist.xml":
                     Reply(client, 200, "text/xml", Encoding.UTF8.GetBytes("<feeds>" + string.Concat(feeds.Select((folder, i) =>
-                        "<feed id=\"" + (i + 1) + "\" name=\"" + SecurityElement(Path.GetFileName(folder.TrimEnd('/', '\\'))) + "\" />")) + "</feeds>"));
+                        "<feed id=\"" + (i + 1) + "\" name=\"" + System.Security.SecurityElement.Escape(Path.GetFileName(folder.TrimEnd('/', '\\'))) + "\" />")) + "</feeds>"));
                     return;
                 case "image.jpg":
                     string newest = NewestImage(Feed(parameters.Value("feed", "")));
@@ -317,11 +317,6 @@ namespace Stubs.Console
                 .Where(day => DateTime.TryParseExact(day.Name, "yyyyMMdd", null, DateTimeStyles.None, out date))
                 .OrderBy(day => day.Name).LastOrDefault();
             return newestDay == null ? null : newestDay.GetFiles("*.jpg").Select(file => file.FullName).OrderBy(name => name).LastOrDefault();
-        }
-
-        private static string SecurityElement(string text)
-        {
-            return System.Security.SecurityElement.Escape(text);
         }
 
         public void Dispose()
