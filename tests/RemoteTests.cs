@@ -54,12 +54,13 @@ namespace dorraNo.Tests
                     Assert.True(remote.HasImages);
                     Assert.Equal(Day.Add(T(10, 0, 0)), remote.FullTime);
 
-                    remote.Speed = 1;
+                    // Remote's fastest speed is the server's speed 0, which plays every other frame.
+                    remote.Speed = 2;
                     Gui.Pump(() => false, 1);
                     times.Clear();
                     remote.Play();
                     Assert.True(Gui.Pump(() => stops.Any(stop => stop.ReachedEnd)));
-                    Assert.Equal(recorded.Skip(1).Select(time => Day.Add(time)), times.Distinct());
+                    Assert.Equal(new[] { recorded[2], recorded[4] }.Select(time => Day.Add(time)), times.Distinct());
                     remote.Stop();
                     Assert.False(stops.Last().ReachedEnd);
 

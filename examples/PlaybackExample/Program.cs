@@ -53,12 +53,14 @@ namespace dorraNo.Examples
         }
 
         /// <summary>
-        /// Remote runs inside a WinForms message loop, as in the console's window: its frames
-        /// arrive on the loop's thread.
+        /// Remote runs inside a WinForms message loop, as in the console's window. Mono's
+        /// Application.Run installs no WindowsFormsSynchronizationContext, so it is set here:
+        /// Remote is made under it, and its frames and speed timer run on the loop's thread.
         /// </summary>
         static int RunRemote(string baseURL, string feed, DateTime date, string timelineFile)
         {
             int result = 1;
+            System.Threading.SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
             Timer start = new Timer() { Interval = 1 };
             start.Tick += async (s, e) =>
             {

@@ -164,7 +164,7 @@ namespace Stubs.Console
                     Relay(session, client, SessionCommand.Timeline, PlaybackAction.None, 2, query, false);
                     break;
                 case "closesession":
-                    session.Send(SessionCommand.CloseSession, PlaybackAction.None, 0, string.Empty, new byte[0]);
+                    session.Dispose();
                     lock (sessions)
                     {
                         sessions.Remove(session.ID);
@@ -185,12 +185,13 @@ namespace Stubs.Console
                 Reply(client, 400, "text/plain", Encoding.ASCII.GetBytes("Unknown feed"));
                 return;
             }
+            DateTime date = DateTime.ParseExact(parameters.Value("date"), "yyyy-MM-dd", CultureInfo.InvariantCulture);
             Session session = new Session(Interlocked.Increment(ref lastSessionID), folder);
             lock (sessions)
             {
                 sessions.Add(session.ID, session);
             }
-            session.Load(DateTime.ParseExact(parameters.Value("date"), "yyyy-MM-dd", CultureInfo.InvariantCulture));
+            session.Load(date);
             Reply(client, 200, "text/xml", Encoding.UTF8.GetBytes("<?xml version=\"1.0\"?><playback><session id=\"" + session.ID + "\" key=\"" + session.Key +
                 "\" /><capabilities type=\"streamformat\">jpeg ipeg</capabilities></playback>"));
         }
