@@ -399,10 +399,10 @@ namespace dorraNo.IO.Aviosys
 				}
 			}
 
-			// send the next request
-			if (clientQueue.Count != 0)
+			// send the next request, checking the queue under the lock SetChannel enqueues under
+			lock (clientLock)
 			{
-				lock (clientLock)
+				if (clientQueue.Count != 0)
 				{
 					if (!client.IsBusy)
 					{

@@ -31,8 +31,13 @@ namespace Stubs.IOHost
             {
                 device.get_PortName(i);
             }
+            // A read starts a poll of its direction, at most one a second and only while no other
+            // request is in flight. One input and one output are read, each poll given time to
+            // finish, so the listing shows the device's states.
             device.get_PortValue(0);
-            Thread.Sleep(1500);
+            Thread.Sleep(500);
+            device.get_PortValue(device.Ports - 1);
+            Thread.Sleep(500);
             for (int i = 0; i < device.Ports; i++)
             {
                 Console.WriteLine(i + ": " + device.get_PortName(i) + ", " + device.get_PortDirection(i) + ", " + device.get_PortType(i) + " = " + device.get_PortValue(i));
@@ -44,6 +49,8 @@ namespace Stubs.IOHost
             Console.WriteLine("Set " + device.get_PortName(port) + " to " + value);
             Thread.Sleep(1500);
             Console.WriteLine(port + ": " + device.get_PortName(port) + " = " + device.get_PortValue(port));
+            // That read started a poll: it finishes before the device is let go and the host exits.
+            Thread.Sleep(500);
             device.Disconnect();
             return 0;
         }
