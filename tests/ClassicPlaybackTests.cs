@@ -174,6 +174,12 @@ namespace dorraNo.Tests
             playback.Load(Day);
             Assert.IsType<Classic>(playback);
             Assert.True(playback.HasImages);
+
+            string named = NewFolder() + "-videos";
+            AddDay(named, Day, T(9, 0, 0));
+            playback = Playback.GetPlaybackObject(named);
+            playback.Load(Day);
+            Assert.True(playback.HasImages);
         }
 
         [Fact]

@@ -35,6 +35,14 @@ namespace dorraNo.Tests
         }
 
         [Fact]
+        public void APartIsGivenOutOnceItsContentIsInWhateverItsLengthHeadersCase()
+        {
+            Parts parts = new Parts();
+            parts.Feed("--b\r\ncontent-length: 3\r\n\r\nabc");
+            Assert.Equal(new[] { "--b\r\ncontent-length: 3|abc" }, parts.Received);
+        }
+
+        [Fact]
         public void LineFeedOnlySeparatorsAreFollowed()
         {
             Parts parts = new Parts();

@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -72,7 +73,11 @@ namespace dorraNo.Tests
                     Assert.True(Gui.Pump(() => remote.FullTime == Day.Add(T(11, 0, 0))));
                     remote.Seek(PlaybackDirection.Backward);
                     Assert.True(Gui.Pump(() => remote.FullTime == Day.Add(T(10, 1, 0))));
-                    remote.Time = T(10, 0, 15);
+                    // The timecode is sent the same whatever the user's number format.
+                    CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+                    Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                    try { remote.Time = T(10, 0, 15); }
+                    finally { Thread.CurrentThread.CurrentCulture = culture; }
                     Assert.Equal(Day.Add(T(10, 0, 15)), times.Last());
                     Assert.True(Gui.Pump(() => remote.FullTime == Day.Add(T(10, 0, 20))));
 
@@ -85,13 +90,14 @@ namespace dorraNo.Tests
                     remote.Dispose();
                     Assert.True(server.WaitForExit(10000));
                     Assert.Empty(console.ServerProcesses);
-                    Assert.DoesNotContain(playExceptions, error => !(error is RemoteSessionExpiredException));
+                    Gui.Pump(() => false, 1);
+                    Assert.Empty(playExceptions);
                 }
             });
         }
 
         [Fact]
-        public void AnHtmlSessionPlaysToItsEndAndReportsStreamFaults()
+        public void AnHtmlSessionPlaysH264WithNoPreviewWindowToItsEndAndReportsStreamFaults()
         {
             Gui.Run(() =>
             {
@@ -106,25 +112,25 @@ namespace dorraNo.Tests
                         string html = "<html>\r\n  var  ConnectionID   = 77;\r\n  var  ConnectionKey  = \"k3y\";\r\n</html>";
                         return "HTTP/1.1 200 OK\r\nConnection: close\r\nContent-Length: " + html.Length + "\r\n\r\n" + html;
                     }
-                    if (!path.StartsWith("/playback/stream.ipeg")) return "HTTP/1.1 200 OK\r\nConnection: close\r\nContent-Length: 2\r\n\r\nOK";
+                    if (!path.StartsWith("/playback/stream.dat")) return "HTTP/1.1 200 OK\r\nConnection: close\r\nContent-Length: 2\r\n\r\nOK";
                     byte[] head = Encoding.ASCII.GetBytes("HTTP/1.0 200 OK\r\nContent-Type: multipart/x-mixed-replace;boundary=\"b\"\r\n\r\n");
                     client.Write(head, 0, head.Length);
                     string part;
                     while ((part = parts.Take()) != null)
                     {
-                        byte[] data = Encoding.ASCII.GetBytes("--b\r\nContent-Type: image/jpeg\r\nContent-Length: 1\r\nX-FrameType: " + part + "\r\nX-FrameTime: 101500\r\nX-FrameControl: 618804\r\n\r\nx\r\n");
+                        byte[] data = Encoding.ASCII.GetBytes("--b\r\nContent-Type: image/h264\r\nContent-Length: 1\r\nX-FrameType: " + part + "\r\nX-FrameTime: 101500\r\nX-FrameControl: 618804\r\n\r\nx\r\n");
                         client.Write(data, 0, data.Length);
                     }
                     return null;
                 }))
                 {
-                    Remote remote = Open(server.URL, RemotePlaybackStreamType.iPeg);
+                    Remote remote = Open(server.URL, RemotePlaybackStreamType.H264);
                     remote.Load(Day);
                     parts.Add("Image");
                     Assert.True(Gui.Pump(() => loaded));
                     Assert.True(remote.HasImages);
                     Assert.Equal(Day.Add(T(10, 15, 0)), remote.FullTime);
-                    lock (requests) Assert.Contains(requests, path => path.StartsWith("/playback/stream.ipeg?ID=77&Key=k3y"));
+                    lock (requests) Assert.Contains(requests, path => path.StartsWith("/playback/stream.dat?ID=77&Key=k3y"));
 
                     remote.Play();
                     parts.Add("AtEnd");

@@ -90,7 +90,7 @@ namespace dorraNo.StreamReceiver
                             long length = -1;
                             foreach (KeyValuePair<string, string> header in splitHeaders(headers))
                             {
-                                if (header.Key == "Content-Length")
+                                if (string.Equals(header.Key, "Content-Length", StringComparison.OrdinalIgnoreCase))
                                 {
                                     length = int.Parse(header.Value);
                                     break;
@@ -105,7 +105,7 @@ namespace dorraNo.StreamReceiver
 
                             // Do we have the entirety of the content?
                             long startOfContent = bufferStart + lengthHeaders + lineSeparatorDouble.Length;
-                            if (startOfContent + length < bufferEnd)
+                            if (startOfContent + length <= bufferEnd)
                             {
                                 byte[] content = new byte[length];
                                 Array.Copy(buffer, startOfContent, content, 0, length);
@@ -137,7 +137,7 @@ namespace dorraNo.StreamReceiver
 
         private long FindSequence(byte[] data, long start, long dataLength, byte[] sequence)
         {
-            for (long index = Array.IndexOf(data, sequence[0], (int)start); index >= 0 && (index + sequence.Length < start + dataLength); index = Array.IndexOf(data, sequence[0], (int)index + 1))
+            for (long index = Array.IndexOf(data, sequence[0], (int)start); index >= 0 && (index + sequence.Length <= start + dataLength); index = Array.IndexOf(data, sequence[0], (int)index + 1))
             {
                 bool ok = true;
                 for (long subIdx = 1; subIdx < sequence.Length; ++subIdx)

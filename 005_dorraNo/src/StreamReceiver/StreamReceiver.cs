@@ -57,14 +57,13 @@ namespace dorraNo.StreamReceiver
 				byte[] newData = new byte[count];
 				Array.Copy(receiveBuffer, 0, newData, 0, count);
 				ProcessData(newData);
+
+				infoStream.BeginRead(receiveBuffer, 0, receiveBuffer.Length, streamCallback, null);
 			}
 			catch (Exception ex)
 			{
 				StreamError(ex);
-				return;
 			}
-
-			infoStream.BeginRead(receiveBuffer, 0, receiveBuffer.Length, streamCallback, null);
 		}
 
 		protected abstract void ProcessData(byte[] newData);

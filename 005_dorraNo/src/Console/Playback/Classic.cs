@@ -252,9 +252,9 @@ namespace dorraNo.Console.Playback
                 return;
             }
 
-            // When looping, play forward and, at an end, jump back loopCount - 1 frames to replay
-            // the last loopCount images.
-            if (this.currentIndexNode == this.indexes.Last || this.currentIndexNode == this.indexes.First)
+            // When looping, play forward and, at the last frame, jump back loopCount - 1 frames to
+            // replay the last loopCount images.
+            if (this.currentIndexNode == this.indexes.Last)
             {
                 this.Seek(PlaybackDirection.Backward, this.loopCount - 1);
             }
@@ -282,12 +282,13 @@ namespace dorraNo.Console.Playback
             this.currentIndex = this.currentIndexNode.Value;
 
             // Load the new image.
-            Stream stream = new FileStream(this.currentIndex.Path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            // The bytes are kept for GetImageData, and the Bitmap is then built from the same
-            // stream.
-            this.lastImageData = new byte[stream.Length];
-            stream.Read(lastImageData, 0, (int)stream.Length);
-            this.lastImage = new Bitmap(stream);
+            using (Stream stream = new FileStream(this.currentIndex.Path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                // The bytes are kept for GetImageData, and the Bitmap is then built from them.
+                this.lastImageData = new byte[stream.Length];
+                stream.Read(lastImageData, 0, (int)stream.Length);
+            }
+            this.lastImage = new Bitmap(new MemoryStream(this.lastImageData));
             this.OnNewImage();
             this.OnNewTime(this.currentIndex.Time);
         }
@@ -425,12 +426,15 @@ namespace dorraNo.Console.Playback
                 throw new Exception("Video sequencing has not been started.");
             }
 
-            Stream stream = new FileStream(this.videoCurrentIndex.Path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-            byte[] data = new byte[stream.Length];
-            stream.Read(data, 0, (int)stream.Length);
-            // Each call opens a new stream for the frame, and the returned Bitmap is the caller's
-            // to dispose.
-            return new Bitmap(stream);
+            byte[] data;
+            using (Stream stream = new FileStream(this.videoCurrentIndex.Path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            {
+                data = new byte[stream.Length];
+                stream.Read(data, 0, (int)stream.Length);
+            }
+            // Each call reads the frame's file anew, and the returned Bitmap is the caller's to
+            // dispose.
+            return new Bitmap(new MemoryStream(data));
         }
         public override DateTime GetVideoTime()
         {

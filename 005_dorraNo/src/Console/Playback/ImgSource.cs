@@ -775,11 +775,13 @@ namespace dorraNo.Console.Playback
                 }
 
                 // This Bitmap constructor uses the pinned buffer directly rather than copying it,
-                // so the buffer stays pinned until after RotateFlip has run.
-                Bitmap bitmap = new Bitmap(bmData.Width, bmData.Height, bmData.Stride, bmData.PixelFormat, bmData.Scan0);
+                // so it is copied into the returned Bitmap before the buffer is unpinned.
+                Bitmap dib = new Bitmap(bmData.Width, bmData.Height, bmData.Stride, bmData.PixelFormat, bmData.Scan0);
+                Bitmap bitmap = new Bitmap(dib);
+                dib.Dispose();
+                pinnedRawData.Free();
                 // DIB rows are stored bottom-up; flipping puts row 0 at the top as .NET expects.
                 bitmap.RotateFlip(RotateFlipType.Rotate180FlipX); // Remove Bottom up so the bitmap will have its y-axis going down as an expected .NET object.
-                pinnedRawData.Free();
                 return bitmap;
             }
         }

@@ -22,8 +22,10 @@ namespace dorraNo.Console.Playback
                 folder += "\\";
             }
             // A path that points inside the "videos" subfolder is trimmed back to its parent, so
-            // either the root or its videos folder can be passed in.
-            if (folder.EndsWith("videos\\", StringComparison.InvariantCultureIgnoreCase))
+            // either the root or its videos folder can be passed in; a folder whose name merely
+            // ends in "videos" is kept.
+            if (folder.EndsWith("videos\\", StringComparison.InvariantCultureIgnoreCase) &&
+                (folder.Length == 7 || folder[folder.Length - 8] == '\\' || folder[folder.Length - 8] == '/'))
             {
                 // Seven characters is the length of "videos\", leaving the parent folder with its
                 // trailing backslash.

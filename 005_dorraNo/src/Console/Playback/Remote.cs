@@ -251,7 +251,7 @@ namespace dorraNo.Console.Playback
 			}
 			set
 			{
-				SendRequest("action.cgi?action=specframe&timecode=" + value.TotalMinutes.ToString(), true);
+				SendRequest("action.cgi?action=specframe&timecode=" + value.TotalMinutes.ToString(System.Globalization.CultureInfo.InvariantCulture), true);
 				doubleRender = true;
 
 				imageTime = loadedDate + value;
@@ -466,7 +466,7 @@ namespace dorraNo.Console.Playback
 			if (h264Stream)
 			{
 				byte[] source = (byte[])h264Viewer.RenderedFrame;
-				System.Runtime.InteropServices.GCHandle.Alloc(source, System.Runtime.InteropServices.GCHandleType.Pinned);
+				System.Runtime.InteropServices.GCHandle pinnedSource = System.Runtime.InteropServices.GCHandle.Alloc(source, System.Runtime.InteropServices.GCHandleType.Pinned);
 				BitmapData image = new BitmapData();
 
 				using (BinaryReader input = new BinaryReader(new MemoryStream(source)))
@@ -479,7 +479,11 @@ namespace dorraNo.Console.Playback
 					image.Scan0 = System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(source, 40);
 				}
 
-				Bitmap bitmapImage = new Bitmap(image.Width, image.Height, image.Stride, image.PixelFormat, image.Scan0);
+				// copied, so the returned image no longer needs the pinned frame
+				Bitmap frameImage = new Bitmap(image.Width, image.Height, image.Stride, image.PixelFormat, image.Scan0);
+				Bitmap bitmapImage = new Bitmap(frameImage);
+				frameImage.Dispose();
+				pinnedSource.Free();
 				bitmapImage.RotateFlip(RotateFlipType.Rotate180FlipX);
 
 				return bitmapImage;
@@ -504,8 +508,17 @@ namespace dorraNo.Console.Playback
 
 		public override void Dispose()
 		{
+			speedUpdateTimer.Enabled = false;
+			keepaliveTimer.Enabled = false;
+			// a stream closed by disposing is not an expired session
+			if (videoStream != null)
+				videoStream.StreamClosedEvent -= new PlaybackStreamReceiver.StreamClosedDelegate(videoStream_StreamClosed2);
+
 			if (canCloseSession && sessionID != 0)
 				SendRequest("closesession", false);
+
+			if (videoStream != null)
+				videoStream.Dispose();
 
 			if (previewWindow != IntPtr.Zero)
 				previewSubclass.ReleaseHandle();
@@ -692,7 +705,16 @@ namespace dorraNo.Console.Playback
 			IntPtr streamFrame = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(content.Length + 4);
 			System.Runtime.InteropServices.Marshal.Copy(content, 0, streamFrame, content.Length);
 
+			// the viewer decodes frames even when no preview window has been given
+			if (h264Viewer == null)
+			{
+				h264Viewer = new H264ViewClass();
+				h264Viewer.ForceNoDXVA = 1;
+				h264Viewer.Initialise();
+			}
+
 			h264Viewer.PutFrame(streamFrame.ToInt32(), content.Length, (renderFrame ? 1 : 0), 0);
+			System.Runtime.InteropServices.Marshal.FreeCoTaskMem(streamFrame);
 
 			if (doubleRender)
 			{
