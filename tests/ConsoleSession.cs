@@ -68,10 +68,10 @@ namespace dorraNo.Tests
             return Encoding.ASCII.GetString(Playback("info.txt"));
         }
 
-        public PartReader Stream(string file = "stream.mjpg")
+        public PartReader Stream(string file = "stream.mjpg", string query = "")
         {
             TcpClient client = new TcpClient("127.0.0.1", new Uri(BaseURL).Port);
-            byte[] request = Encoding.ASCII.GetBytes("GET /playback/" + file + "?ID=" + ID + "&Key=" + key + " HTTP/1.0\r\n\r\n");
+            byte[] request = Encoding.ASCII.GetBytes("GET /playback/" + file + "?ID=" + ID + "&Key=" + key + query + " HTTP/1.0\r\n\r\n");
             client.GetStream().Write(request, 0, request.Length);
             PartReader reader = new PartReader(client);
             reader.ReadHeaders();

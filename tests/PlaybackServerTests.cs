@@ -110,6 +110,17 @@ namespace dorraNo.Tests
         }
 
         [Fact]
+        public void AStreamWithANonNumericSizeStillStreams()
+        {
+            using (ConsoleSession session = new ConsoleSession(folder, Day))
+            using (ConsoleSession.PartReader stream = session.Stream("stream.mjpg", "&width=wide"))
+            {
+                Assert.Equal("Image", stream.Next()["X-FrameType"]);
+                Assert.Equal(new Size(32, 24), Decode(stream.Body).Size);
+            }
+        }
+
+        [Fact]
         public void TheSlowestSpeedSkipsFrames()
         {
             using (ConsoleSession session = new ConsoleSession(folder, Day))
@@ -171,9 +182,11 @@ namespace dorraNo.Tests
         [InlineData("/s 0", "You need to specify a session index.")]
         [InlineData("/s", "You need to specify a session index.")]
         [InlineData("/x", "Invalid parameter: /x")]
+        [InlineData("/s 7 /v", "Unable to connect to the pipe")]
         public void TheServerExplainsItsSwitches(string arguments, string message)
         {
-            string server = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PlaybackServer.exe");
+            // Started as the console stand-in starts it, through the launcher.
+            string server = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PlaybackServerLauncher.exe");
             ProcessStartInfo start = new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName, "\"" + server + "\" " + arguments);
             start.UseShellExecute = false;
             start.RedirectStandardOutput = true;

@@ -64,12 +64,12 @@ namespace dorraNo.Console.Playback.Server
                     case "/v":
                     case "-v":
                         LogLevel = LoggingLevels.Verbose;
-                        return false;
+                        break;
                         
                     case "/d":
                     case "-d":
                         LogLevel = LoggingLevels.Debug;
-                        return false;
+                        break;
                         
                     case "/?":
                     case "-?":

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Drawing.Imaging;
 using System.Drawing;
@@ -18,7 +19,7 @@ namespace dorraNo.Console.Playback.Server
         private int sessionIndex;
         private NamedPipe pipe;
         private BinaryWriter pipeWriter;
-        private Queue<CommandPacket> commandQueue = new Queue<CommandPacket>();
+        private ConcurrentQueue<CommandPacket> commandQueue = new ConcurrentQueue<CommandPacket>();
         private SessionServer server;
         private bool shutdown = false;
         private Playback playback;
@@ -133,8 +134,9 @@ namespace dorraNo.Console.Playback.Server
 
         private void processCommands()
         {
-            while (commandQueue.Count > 0)
-                processCommand(commandQueue.Dequeue());
+            CommandPacket packet;
+            while (commandQueue.TryDequeue(out packet))
+                processCommand(packet);
         }
 
         private void processCommand(CommandPacket packet)
@@ -196,8 +198,8 @@ namespace dorraNo.Console.Playback.Server
                     streamEncoder = new BlockDetectClass();
                     streamEncoderReset = true;
                     HTTPParameters reqParams = new HTTPParameters(packet.Parameters);
-                    streamWidth = int.Parse(reqParams.Value("width", "0"));
-                    streamHeight = int.Parse(reqParams.Value("height", "0"));
+                    int.TryParse(reqParams.Value("width", "0"), out streamWidth);
+                    int.TryParse(reqParams.Value("height", "0"), out streamHeight);
                     DetermineStreamType();
                     streamSendImage = true;
                     break;
@@ -218,7 +220,7 @@ namespace dorraNo.Console.Playback.Server
 
         private SessionCommand MakeReply(SessionCommand command, bool success)
         {
-            return (SessionCommand)((uint)command & (success ? 0x1000u : 0x2000u));
+            return (SessionCommand)((uint)command | (success ? 0x1000u : 0x2000u));
         }
 
         #endregion
@@ -633,8 +635,9 @@ namespace dorraNo.Console.Playback.Server
             }
             HTTPParameters reqParams = new HTTPParameters(parameterString);
             bool showFrame = reqParams.Exists("showframe") && reqParams.Value("showframe") != "0";
-            int width = reqParams.Exists("width") ? int.Parse(reqParams.Value("width")) : 480 + (showFrame ? 4 : 0);
-            int height = reqParams.Exists("height") ? int.Parse(reqParams.Value("height")) : 12 + (showFrame ? 4 : 0);
+            int width, height;
+            if (!reqParams.Exists("width") || !int.TryParse(reqParams.Value("width"), out width)) width = 480 + (showFrame ? 4 : 0);
+            if (!reqParams.Exists("height") || !int.TryParse(reqParams.Value("height"), out height)) height = 12 + (showFrame ? 4 : 0);
 
             Image image;
             if (!showFrame)
@@ -651,6 +654,8 @@ namespace dorraNo.Console.Playback.Server
                 graphics.DrawLines(Pens.DimGray, new Point[] { new Point(1, height - 3), new Point(1, 1), new Point(width - 3, 1) });
                 graphics.DrawLines(Pens.Silver, new Point[] { new Point(1, height - 2), new Point(width - 2, height - 2), new Point(width - 2, 1) });
                 graphics.DrawLines(Pens.White, new Point[] { new Point(0, height - 1), new Point(width - 1, height - 1), new Point(width - 1, 0) });
+                graphics.Dispose();
+                stripImage.Dispose();
             }
             EncoderParameters jpegFormatParameters = null;
             if (format == System.Drawing.Imaging.ImageFormat.Jpeg)
@@ -668,6 +673,7 @@ namespace dorraNo.Console.Playback.Server
                 ImageCodecInfo imageCodec = getImageCodec(format);
                 image.Save(ms, imageCodec, jpegFormatParameters);
             }
+            image.Dispose();
             byte[] imageData = ms.ToArray();
             string contentType = string.Empty;
             if (format == System.Drawing.Imaging.ImageFormat.Bmp) contentType = "image/bmp";
@@ -741,7 +747,10 @@ namespace dorraNo.Console.Playback.Server
                     bd.Stride = bd.Width * 4;
                     bd.Scan0 = Marshal.UnsafeAddrOfPinnedArrayElement(data, 40);
                 }
-                Bitmap image = new Bitmap(bd.Width, bd.Height, bd.Stride, bd.PixelFormat, bd.Scan0);
+                // The DIB is copied, as a Bitmap made on the buffer reads it only while it is pinned.
+                Bitmap dib = new Bitmap(bd.Width, bd.Height, bd.Stride, bd.PixelFormat, bd.Scan0);
+                Bitmap image = new Bitmap(dib);
+                dib.Dispose();
                 gch.Free();
                 jpegData = new byte[0];
                 return image;
@@ -762,7 +771,8 @@ namespace dorraNo.Console.Playback.Server
                 else
                 if (streamHeight > 0) resizeTo = new Size((int)(image.Width * ((float)streamHeight / (float)image.Height)), streamHeight);
             }
-            if (!resizeTo.IsEmpty) image = new Bitmap(image, resizeTo);
+            Bitmap resized = null;
+            if (!resizeTo.IsEmpty) image = resized = new Bitmap(image, resizeTo);
             if (streamEncoderReset || streamEncoderSize != image.Size)
             {
                 streamEncoder.MakeBuffers((short)image.Width, (short)image.Height);
@@ -809,6 +819,7 @@ namespace dorraNo.Console.Playback.Server
             BitmapData bdata = image.LockBits(new Rectangle(Point.Empty, image.Size), ImageLockMode.ReadOnly, PixelFormat.Format32bppRgb);
             streamEncoder.ProcessData((int)bdata.Scan0);
             image.UnlockBits(bdata);
+            if (resized != null) resized.Dispose();
             byte[] data = new byte[0];
             switch (streamEncoder.PacketType)
             {
@@ -852,7 +863,8 @@ namespace dorraNo.Console.Playback.Server
                 else
                 if (streamHeight > 0) resizeTo = new Size((int)(image.Width * ((float)streamHeight / (float)image.Height)), streamHeight);
             }
-            if (!resizeTo.IsEmpty) image = new Bitmap(image, resizeTo);
+            Bitmap resized = null;
+            if (!resizeTo.IsEmpty) image = resized = new Bitmap(image, resizeTo);
 
             byte[] data;
             using (MemoryStream ms = new MemoryStream())
@@ -863,8 +875,9 @@ namespace dorraNo.Console.Playback.Server
                 eps.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)q);
                 image.RotateFlip(RotateFlipType.Rotate180FlipX);
                 image.Save(ms, getImageCodec(System.Drawing.Imaging.ImageFormat.Jpeg), eps);
-                data = ms.GetBuffer();
+                data = ms.ToArray();
             }
+            if (resized != null) resized.Dispose();
             contentType = "image/jpeg";
 
             if (metadata.Length > 0) addMetadata(ref data, metadata);
@@ -880,8 +893,9 @@ namespace dorraNo.Console.Playback.Server
             byte[] metadata = new byte[0];
             if (jpegData.Length > 0) metadata = readMetadata(jpegData);
             byte[] resultData;
+            Bitmap resized = null;
             if (int.Parse(reqParams.Value("width", "0")) > 0 && int.Parse(reqParams.Value("height", "0")) > 0)
-                image = new Bitmap(image, new Size(int.Parse(reqParams.Value("width")), int.Parse(reqParams.Value("height"))));
+                image = resized = new Bitmap(image, new Size(int.Parse(reqParams.Value("width")), int.Parse(reqParams.Value("height"))));
             using (MemoryStream ms = new MemoryStream())
             {
                 byte q = quality;
@@ -890,8 +904,9 @@ namespace dorraNo.Console.Playback.Server
                 eps.Param[0] = new EncoderParameter(System.Drawing.Imaging.Encoder.Quality, (long)q);
                 image.RotateFlip(RotateFlipType.Rotate180FlipX);
                 image.Save(ms, getImageCodec(System.Drawing.Imaging.ImageFormat.Jpeg), eps);
-                resultData = ms.GetBuffer();
+                resultData = ms.ToArray();
             }
+            if (resized != null) resized.Dispose();
             if (metadata.Length > 0) addMetadata(ref resultData, metadata);
             return resultData;
         }

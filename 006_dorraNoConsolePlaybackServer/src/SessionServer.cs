@@ -76,7 +76,7 @@ namespace dorraNo.Console.Playback.Server
             // Each header passed in must already end in CRLF; the extra CRLF here ends the header
             // block. An empty header string gives the status line followed directly by the blank
             // line.
-            string header = "HTTP/1.1 " + code + " OK\r\n" + headers + "\r\n";
+            string header = "HTTP/1.1 " + code + (code == 200 ? " OK" : " Internal Server Error") + "\r\n" + headers + "\r\n";
             byte[] headerData = new ASCIIEncoding().GetBytes(header);
 
             // Header and body go in one buffer and one send call. For example, a 40-byte header
