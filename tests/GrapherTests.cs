@@ -193,6 +193,16 @@ namespace dorraNo.Tests
         }
 
         [Fact]
+        public void AWindowPositionTakesItsSizeFromARect()
+        {
+            IntPtr rect = System.Runtime.InteropServices.Marshal.AllocHGlobal(16);
+            System.Runtime.InteropServices.Marshal.Copy(new[] { 10, 20, 110, 220 }, 0, rect, 4);
+            dorraNo.Utils.WindowPosition position = new dorraNo.Utils.WindowPosition(rect);
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(rect);
+            Assert.Equal(new System.Drawing.Rectangle(10, 20, 100, 200), new System.Drawing.Rectangle(position.Location, position.Size));
+        }
+
+        [Fact]
         public void TheSwitchesChooseTheSourcesToTick()
         {
             int exitCode;

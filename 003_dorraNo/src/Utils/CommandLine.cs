@@ -36,7 +36,7 @@ namespace dorraNo.Utils {
 
 				// Only one pair of wrapping quotes is removed; a doubled quote then becomes a
 				// single literal quote.
-				if ( commandWords[i].StartsWith("\"") && commandWords[i].EndsWith("\"") ) {
+				if ( commandWords[i].Length > 1 && commandWords[i].StartsWith("\"") && commandWords[i].EndsWith("\"") ) {
 					commandWords[i] = commandWords[i].Substring(1, commandWords[i].Length - 2);
 				}
 

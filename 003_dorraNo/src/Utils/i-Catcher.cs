@@ -134,6 +134,13 @@ namespace dorraNo.Utils
             dayStatesPin = System.Runtime.InteropServices.GCHandle.Alloc(dayStates, System.Runtime.InteropServices.GCHandleType.Pinned);
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (dayStatesPin.IsAllocated)
+                dayStatesPin.Free();
+            base.Dispose(disposing);
+        }
+
         protected override void OnHandleCreated(EventArgs e)
         {
             // Without MCS_DAYSTATE the calendar never sends MCN_GETDAYSTATE, so no day could be
@@ -188,7 +195,7 @@ namespace dorraNo.Utils
                                 dayStates[i] = 0;
 
                             System.DateTime monthStart = dayState.stStart.ToDateTime().Date;
-                            System.DateTime monthEnd = monthStart.AddMonths(dayState.cDayState - 1);
+                            System.DateTime monthEnd = monthStart.AddMonths(dayState.cDayState).AddDays(-1);
 
                             for (DateTime cur = monthStart; cur <= monthEnd; cur = cur.AddDays(1))
                             {
@@ -661,8 +668,9 @@ namespace dorraNo.Utils
         {
             this.Left = Marshal.ReadInt32(ptr);
             this.Top = Marshal.ReadInt32((ptr + 4));
-            this.Width = Marshal.ReadInt32((ptr + 8));
-            this.Height = Marshal.ReadInt32((ptr + 12));
+            // A RECT holds right and bottom, so the size is taken from them.
+            this.Width = Marshal.ReadInt32((ptr + 8)) - this.Left;
+            this.Height = Marshal.ReadInt32((ptr + 12)) - this.Top;
         }
 
         /// <summary>

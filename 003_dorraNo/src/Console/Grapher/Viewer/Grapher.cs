@@ -59,8 +59,12 @@ namespace dorraNo.Console.Grapher.Viewer {
 							System.Windows.Forms.MessageBox.Show("You need to specify a console window handle.");
 							return false;
 						}
-						// Int32.Parse throws on a non-numeric handle instead of showing a message.
-						ConsoleHandle = (IntPtr) Int32.Parse(args[i + 1]);
+						int handle;
+						if ( !Int32.TryParse(args[i + 1], out handle) ) {
+							System.Windows.Forms.MessageBox.Show("You need to specify a console window handle.");
+							return false;
+						}
+						ConsoleHandle = (IntPtr) handle;
 						i++;
 						continue;
 					case "/?": case "-?":
