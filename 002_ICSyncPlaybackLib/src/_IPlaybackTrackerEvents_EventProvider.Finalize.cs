@@ -1,4 +1,4 @@
-#pragma warning disable 1591, 0465
+#pragma warning disable 1591
 
 namespace ICSyncPlaybackLib {
 
@@ -8,10 +8,10 @@ namespace ICSyncPlaybackLib {
     internal sealed partial class _IPlaybackTrackerEvents_EventProvider {
 
         /// <summary>
-        /// Unadvises every sink still attached and releases the connection point; Dispose calls
-        /// it directly.
+        /// Unadvises every sink still attached and releases the connection point; Dispose runs
+        /// this through reflection as "Finalize".
         /// </summary>
-        public void Finalize() {
+        ~_IPlaybackTrackerEvents_EventProvider() {
             try {
                 lock (this) {
                     if (m_ConnectionPoint == null) {
@@ -31,4 +31,4 @@ namespace ICSyncPlaybackLib {
     }
 }
 
-#pragma warning restore 1591, 0465
+#pragma warning restore 1591

@@ -65,7 +65,7 @@ namespace ICSyncPlaybackLib {
         public void Dispose() {
             // Runs the finalizer's cleanup now, then suppresses the finalizer so that cleanup does
             // not run a second time.
-            this.Finalize();
+            GetType().GetMethod("Finalize", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(this, null);
             System.GC.SuppressFinalize(this);
         }
     }
