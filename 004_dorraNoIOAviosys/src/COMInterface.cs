@@ -35,7 +35,7 @@ namespace dorraNo.IO.Aviosys
 			string		baseString = args[0];
 			// A bare host or host:port gets the scheme prepended so the Uri constructor accepts
 			// it.
-			if (!baseString.StartsWith("http://"))
+			if (!baseString.StartsWith("http://", StringComparison.OrdinalIgnoreCase) && !baseString.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
 			{
 				baseString = "http://" + baseString;
 			}
