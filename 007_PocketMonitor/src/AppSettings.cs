@@ -15,7 +15,10 @@ namespace PocketMonitor
       }
       public static RegistryKey Settings(string SubKey)
       {
-        return Settings().CreateSubKey(SubKey);
+        using (RegistryKey SettingsKey = Settings())
+        {
+          return SettingsKey.CreateSubKey(SubKey);
+        }
       }
     }
 }	

@@ -33,7 +33,9 @@ namespace PocketMonitor
         {
           // Replaces the error with one carrying the server's status, for example "NotFound: Not
           // Found".
-          throw new WebException(string.Format("{0}: {1}", WebResp.StatusCode, WebResp.StatusDescription));
+          WebException StatusExcep = new WebException(string.Format("{0}: {1}", WebResp.StatusCode, WebResp.StatusDescription));
+          WebResp.Close();
+          throw StatusExcep;
         }
       }
     }

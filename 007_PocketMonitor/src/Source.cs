@@ -212,6 +212,7 @@ namespace PocketMonitor
       // Records the ID being removed in the Sources key before the delete runs.
       SourcesKey.SetValue("Deleting", IntID);
       SourcesKey.DeleteSubKeyTree(IntID);
+      SourcesKey.Close();
     }
     public override string ToString()
     {
