@@ -33,8 +33,7 @@ namespace dorraNo.Console.Playback.Server
             object dataObj = data;
             // The packet is passed by reference as a COM variant; only the returned socket ID is
             // used afterwards.
-            int ret = stub.Attach(ref dataObj);
-            return ret;
+            return stub.Attach(ref dataObj);
         }
 
         /// <summary>
@@ -81,11 +80,11 @@ namespace dorraNo.Console.Playback.Server
 
             // Header and body go in one buffer and one send call. For example, a 40-byte header
             // and a 5-byte body give 45 bytes, with the body starting at offset 40.
-            byte[] data1 = new byte[data.Length + headerData.Length];
-            headerData.CopyTo(data1, 0);
-            data.CopyTo(data1, headerData.Length);
+            byte[] replyData = new byte[data.Length + headerData.Length];
+            headerData.CopyTo(replyData, 0);
+            data.CopyTo(replyData, headerData.Length);
 
-            object dataObj = data1;
+            object dataObj = replyData;
             stub.SendByteData(socketID, 0, ref dataObj);
         }
 
@@ -129,7 +128,7 @@ namespace dorraNo.Console.Playback.Server
             {
                 // Only whether this call throws matters. An ArgumentException is read as an
                 // unknown socket; other exceptions reach the caller.
-                int ret = stub.get_BufferEmpty(socketID);
+                stub.get_BufferEmpty(socketID);
                 return true;
             }
             catch (ArgumentException)
@@ -162,12 +161,12 @@ namespace dorraNo.Console.Playback.Server
             // Two extra bytes hold the CRLF that ends the image before the next boundary. For
             // example, a 30-byte header and a 1000-byte image give 1032 bytes, with the CRLF at
             // offset 1030.
-            byte[] data1 = new byte[data.Length + headerData.Length + 2];
-            headerData.CopyTo(data1, 0);
-            data.CopyTo(data1, headerData.Length);
-            new ASCIIEncoding().GetBytes("\r\n").CopyTo(data1, data.Length + headerData.Length);
+            byte[] replyData = new byte[data.Length + headerData.Length + 2];
+            headerData.CopyTo(replyData, 0);
+            data.CopyTo(replyData, headerData.Length);
+            new ASCIIEncoding().GetBytes("\r\n").CopyTo(replyData, data.Length + headerData.Length);
 
-            object dataObj = data1;
+            object dataObj = replyData;
             stub.SendByteData(socketID, 1, ref dataObj);
         }
     }
