@@ -51,7 +51,7 @@ namespace dorraNo.Console.Playback.Server
     }
 
     /// <summary>
-    /// The fixed-size start of every packet on the pipe; Paramlength bytes of UTF-16 parameters
+    /// The fixed-size start of every packet on the pipe; ParamLength bytes of UTF-16 parameters
     /// and DataLength bytes of data follow it.
     /// </summary>
     [StructLayout(LayoutKind.Sequential)]
@@ -60,7 +60,7 @@ namespace dorraNo.Console.Playback.Server
         public SessionCommand Command;
         public PlaybackAction Action;
         public int Value;
-        public int Paramlength;
+        public int ParamLength;
         public int DataLength;
     }
 

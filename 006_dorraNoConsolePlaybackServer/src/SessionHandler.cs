@@ -117,10 +117,10 @@ namespace dorraNo.Console.Playback.Server
             GCHandle readGCH = GCHandle.Alloc(readBuffer, GCHandleType.Pinned);
             packet.Header = (CommandPacketHeader)Marshal.PtrToStructure(readGCH.AddrOfPinnedObject(), typeof(CommandPacketHeader));
             readGCH.Free();
-            if (packet.Header.Paramlength > 0)
+            if (packet.Header.ParamLength > 0)
             {
-                byte[] paramBytes = new byte[packet.Header.Paramlength];
-                pipe.Read(paramBytes, 0, packet.Header.Paramlength);
+                byte[] paramBytes = new byte[packet.Header.ParamLength];
+                pipe.Read(paramBytes, 0, packet.Header.ParamLength);
                 packet.Parameters = new UnicodeEncoding().GetString(paramBytes);
             }
             else packet.Parameters = string.Empty;
@@ -925,12 +925,12 @@ namespace dorraNo.Console.Playback.Server
             int metadataIndex = findJPEGMarker(jpegData, metadataMarker) + 2;
             if (metadataIndex < jpegData.Length - 1024) return new byte[0];
             if (metadataIndex == jpegData.Length - 2) return new byte[0];
-            int data_len = (short)((jpegData[metadataIndex] << 8) | jpegData[metadataIndex + 1]);
-            if (data_len < 2) return new byte[0];
-            if (data_len == 2) return new byte[0];
+            int dataLength = (short)((jpegData[metadataIndex] << 8) | jpegData[metadataIndex + 1]);
+            if (dataLength < 2) return new byte[0];
+            if (dataLength == 2) return new byte[0];
 
-            byte[] allData = new byte[data_len - 2];
-            Array.Copy(jpegData, metadataIndex + 2, allData, 0, data_len - 2);
+            byte[] allData = new byte[dataLength - 2];
+            Array.Copy(jpegData, metadataIndex + 2, allData, 0, dataLength - 2);
             return allData;
         }
 

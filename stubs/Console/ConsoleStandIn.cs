@@ -374,7 +374,7 @@ namespace Stubs.Console
                 header.Command = command;
                 header.Action = action;
                 header.Value = value;
-                header.Paramlength = parameterBytes.Length;
+                header.ParamLength = parameterBytes.Length;
                 header.DataLength = data.Length;
 
                 byte[] packet = new byte[Marshal.SizeOf(typeof(CommandPacketHeader)) + parameterBytes.Length + data.Length];

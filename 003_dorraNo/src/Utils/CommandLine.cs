@@ -2,18 +2,18 @@ namespace dorraNo.Utils {
 	static public class CommandLine {
 		static public string[] ParseCommand(string command) {
 			string[] commandWords;
-			bool haveQutoes = false;
+			bool haveQuotes = false;
 
 			char[] cmdChars = command.ToCharArray();
 
 			for ( int i = 0; i < cmdChars.Length; i++ ) {
 				switch ( cmdChars[i] ) {
 					case '"':
-						haveQutoes = !haveQutoes;
+						haveQuotes = !haveQuotes;
 						break;
 
 					case ' ':
-						if ( haveQutoes ) {
+						if ( haveQuotes ) {
 							// Spaces inside quotes become NUL so the split below keeps a quoted
 							// argument whole; each quote toggles the state.
 							cmdChars[i] = '\0';

@@ -352,7 +352,7 @@ namespace dorraNo.Console.Grapher.Viewer
             }
         }
 
-        private void treeView1_AfterCheck(object sender, TreeViewEventArgs e)
+        private void sourceList_AfterCheck(object sender, TreeViewEventArgs e)
         {
             // Only group nodes have a null Tag. Each changed child raises its own AfterCheck,
             // which adds or removes its series while redraws are blocked.

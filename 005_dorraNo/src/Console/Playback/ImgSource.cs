@@ -700,8 +700,8 @@ namespace dorraNo.Console.Playback
 
                     for (int i = 0; i < count; i++)
                     {
-                        int offset4 = 4 + i * 16;
-                        SYSTEMTIME systemTime = (SYSTEMTIME)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(rawData, offset4), typeof(SYSTEMTIME));
+                        int recordOffset = 4 + i * 16;
+                        SYSTEMTIME systemTime = (SYSTEMTIME)Marshal.PtrToStructure(Marshal.UnsafeAddrOfPinnedArrayElement(rawData, recordOffset), typeof(SYSTEMTIME));
                         // Each record adds one to its minute bucket. For example, 13:05 goes into
                         // slot 785. Out-of-range times are ignored.
                         int timeOfDay = systemTime.wHour * 60 + systemTime.wMinute;

@@ -185,7 +185,7 @@ namespace dorraNo.Console.Playback
 			Uri streamUri = new Uri(new Uri(client.BaseAddress), streamName + "?" + sessionParameters);
 			videoStream = new PlaybackStreamReceiver(streamUri);
 			videoStream.NewPartEvent += new PlaybackStreamReceiver.NewPartDelegate(videoStream_NewPart);
-			videoStream.StreamClosedEvent += new PlaybackStreamReceiver.StreamClosedDelegate(videoStream_StreamClosed2);
+			videoStream.StreamClosedEvent += new PlaybackStreamReceiver.StreamClosedDelegate(videoStream_StreamClosed);
 
 			keepaliveTimer.Enabled = true;
 		}
@@ -512,7 +512,7 @@ namespace dorraNo.Console.Playback
 			keepaliveTimer.Enabled = false;
 			// a stream closed by disposing is not an expired session
 			if (videoStream != null)
-				videoStream.StreamClosedEvent -= new PlaybackStreamReceiver.StreamClosedDelegate(videoStream_StreamClosed2);
+				videoStream.StreamClosedEvent -= new PlaybackStreamReceiver.StreamClosedDelegate(videoStream_StreamClosed);
 
 			if (canCloseSession && sessionID != 0)
 				SendRequest("closesession", false);
@@ -751,7 +751,7 @@ namespace dorraNo.Console.Playback
 
 		}
 
-		private void videoStream_StreamClosed2(bool streamError)
+		private void videoStream_StreamClosed(bool streamError)
 		{
 			mainContext.Send(ClosedStream, null);
 		}

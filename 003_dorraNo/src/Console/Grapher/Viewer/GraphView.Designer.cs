@@ -124,7 +124,7 @@ namespace dorraNo.Console.Grapher.Viewer
             this.sourceList.SelectedImageIndex = 0;
             this.sourceList.Size = new System.Drawing.Size(228, 544);
             this.sourceList.TabIndex = 1;
-            this.sourceList.AfterCheck += new System.Windows.Forms.TreeViewEventHandler(this.treeView1_AfterCheck);
+            this.sourceList.AfterCheck += new System.Windows.Forms.TreeViewEventHandler(this.sourceList_AfterCheck);
             // 
             // sourceListImages
             // 
