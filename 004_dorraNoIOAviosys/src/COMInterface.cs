@@ -79,7 +79,7 @@ namespace dorraNo.IO.Aviosys
 
 		public object get_PortValue(int index)
 		{
-			return (bool) GetChannel(index).Value;
+			return GetChannel(index).Value;
 		}
 
 		public void set_PortValue(int index, object value)

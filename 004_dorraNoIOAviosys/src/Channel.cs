@@ -50,7 +50,7 @@ namespace dorraNo.IO.Aviosys
 				{
 					// PDU ports are named by letter: channel 0 asks for GetPortNameA and channel 1
 					// for GetPortNameB.
-					string	name = device.GetReply("/Set.cmd?CMD=GetPortName" + (char) ((int) 'A' + channel));
+					string	name = device.GetReply("/Set.cmd?CMD=GetPortName" + (char) ('A' + channel));
 
 					if (name.Substring(0, 8) == "PortName")
 					{

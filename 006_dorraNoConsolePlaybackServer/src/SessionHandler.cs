@@ -767,9 +767,9 @@ namespace dorraNo.Console.Playback.Server
             {
                 if (streamWidth > 0 && streamHeight > 0) resizeTo = new Size(streamWidth, streamHeight);
                 else
-                if (streamWidth > 0) resizeTo = new Size(streamWidth, (int)(image.Height * ((float)streamWidth / (float)image.Width)));
+                if (streamWidth > 0) resizeTo = new Size(streamWidth, (int)(image.Height * ((float)streamWidth / image.Width)));
                 else
-                if (streamHeight > 0) resizeTo = new Size((int)(image.Width * ((float)streamHeight / (float)image.Height)), streamHeight);
+                if (streamHeight > 0) resizeTo = new Size((int)(image.Width * ((float)streamHeight / image.Height)), streamHeight);
             }
             Bitmap resized = null;
             if (!resizeTo.IsEmpty) image = resized = new Bitmap(image, resizeTo);
@@ -859,9 +859,9 @@ namespace dorraNo.Console.Playback.Server
             {
                 if (streamWidth > 0 && streamHeight > 0) resizeTo = new Size(streamWidth, streamHeight);
                 else
-                if (streamWidth > 0) resizeTo = new Size(streamWidth, (int)(image.Height * ((float)streamWidth / (float)image.Width)));
+                if (streamWidth > 0) resizeTo = new Size(streamWidth, (int)(image.Height * ((float)streamWidth / image.Width)));
                 else
-                if (streamHeight > 0) resizeTo = new Size((int)(image.Width * ((float)streamHeight / (float)image.Height)), streamHeight);
+                if (streamHeight > 0) resizeTo = new Size((int)(image.Width * ((float)streamHeight / image.Height)), streamHeight);
             }
             Bitmap resized = null;
             if (!resizeTo.IsEmpty) image = resized = new Bitmap(image, resizeTo);

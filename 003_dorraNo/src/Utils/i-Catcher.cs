@@ -73,10 +73,10 @@ namespace dorraNo.Utils
         /// with NMHDR.code.
         /// </summary>
         const uint MCN_FIRST = 0xFFFFFD12;
-        const uint MCN_GETDAYSTATE = ((MCN_FIRST) + 3);
+        const uint MCN_GETDAYSTATE = MCN_FIRST + 3;
 
         const uint DTN_FIRST = 0xFFFFFD08;
-        const uint DTN_DROPDOWN = ((DTN_FIRST) + (006));
+        const uint DTN_DROPDOWN = DTN_FIRST + 6;
 
         const int DTM_FIRST = 0x1000;
         const int DTM_GETMONTHCAL = (DTM_FIRST + 8);
@@ -452,12 +452,9 @@ namespace dorraNo.Console.Grapher.Viewer
             {
                 // ensure that start date is before end date, and 
                 // swap if necessary
-                DateTime temp = datePicker.Value;
                 // This compares full values including time of day, then keeps only the dates.
                 // startDate never follows endDate.
-                if (DateTime.Compare(
-                       temp,
-                       datePicker2.Value) > 0)
+                if (DateTime.Compare(datePicker.Value, datePicker2.Value) > 0)
                 {
                     startDate = datePicker2.Value.Date;
                     endDate = datePicker.Value.Date;
@@ -667,10 +664,10 @@ namespace dorraNo.Utils
         public WindowPosition(IntPtr ptr)
         {
             this.Left = Marshal.ReadInt32(ptr);
-            this.Top = Marshal.ReadInt32((ptr + 4));
+            this.Top = Marshal.ReadInt32(ptr + 4);
             // A RECT holds right and bottom, so the size is taken from them.
-            this.Width = Marshal.ReadInt32((ptr + 8)) - this.Left;
-            this.Height = Marshal.ReadInt32((ptr + 12)) - this.Top;
+            this.Width = Marshal.ReadInt32(ptr + 8) - this.Left;
+            this.Height = Marshal.ReadInt32(ptr + 12) - this.Top;
         }
 
         /// <summary>

@@ -22,7 +22,7 @@ namespace dorraNo.Console.Playback
     public class ImgSource : Playback
     {
         /// <summary>
-        /// Progetc ID of the ImgSource respopnsible for playing back single file storage.
+        /// ProgID of the ImgSource responsible for playing back single file storage.
         /// </summary>
         public const string ImgSourceProgIDSingleFileStorage = "ICSFS.ICDataStorage";
 
@@ -903,7 +903,7 @@ namespace dorraNo.Console.Playback
         /// Advances the video frame counter to the next frame.
         /// </summary>
         /// <returns>
-        ///     <see langword="true"/> if the movememnt of the frame is OK and there is still an image, 
+        ///     <see langword="true"/> if the movement of the frame is OK and there is still an image, 
         ///     otherwise <see langword="false"/>.
         /// </returns>
         /// <remarks>
@@ -985,7 +985,7 @@ namespace dorraNo.Console.Playback
 
                 if (cancelled)
                     SendCommand(PlaybackCommand.PLAY_CANCELAVI);
-            };
+            }
         }
 
         #endregion
@@ -1042,7 +1042,7 @@ namespace dorraNo.Console.Playback
                         // having video.
                         for (int i = 1; i <= 32; i++)
                         {
-                            int index = (i) * 4;
+                            int index = i * 4;
                             int value = Marshal.ReadInt32(Marshal.UnsafeAddrOfPinnedArrayElement(days, index));
 
                             if (value != 0)
@@ -1197,8 +1197,7 @@ namespace dorraNo.Console.Playback
         /// <returns>The data returned by the ImgSource.</returns>
         private object GetData(ICIMAGESOURCELib.PlaybackCommand command)
         {
-            object rc = source.get_PlaybackData((int)command);
-            return rc;
+            return source.get_PlaybackData((int)command);
         }
 
         /// <summary>

@@ -501,7 +501,7 @@ namespace dorraNo.Console.Playback
             {
                 currentFrame++;
             }
-            while (!videoCallback(this.GetVideoFrame(), this.GetVideoTime(), (int)((float)currentFrame / (float)numberOfFrames * 100)) && this.NextVideoFrame());
+            while (!videoCallback(this.GetVideoFrame(), this.GetVideoTime(), (int)((float)currentFrame / numberOfFrames * 100)) && this.NextVideoFrame());
             this.EndVideoSequence();
         }
         #endregion

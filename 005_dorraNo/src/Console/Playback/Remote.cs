@@ -84,7 +84,7 @@ namespace dorraNo.Console.Playback
 			speedUpdateTimer.Tick += new EventHandler(speedUpdateTimer_Tick);
 
 			keepaliveTimer = new Timer();
-			speedUpdateTimer.Enabled = false;
+			keepaliveTimer.Enabled = false;
 			keepaliveTimer.Interval = 60000;
 			keepaliveTimer.Tick += new EventHandler(keepaliveTimer_Tick);
 
@@ -349,7 +349,7 @@ namespace dorraNo.Console.Playback
 		public override void Seek(PlaybackDirection direction, bool keyFrame, uint count)
 		{
 			SendRequest("action.cgi?action=" + (direction == PlaybackDirection.Forward ? "next" : "previous")
-						+ (count == 0 ? "" : "&count=" + Math.Abs(count).ToString()), true);
+						+ (count == 0 ? "" : "&count=" + count.ToString()), true);
 		}
 
 		public override void SeekEnd(PlaybackDirection direction)

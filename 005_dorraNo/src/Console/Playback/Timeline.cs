@@ -41,7 +41,7 @@ namespace dorraNo.Console.Playback
             float scale = 0;
             if (maximum != 0)
             {
-                scale = (float)maximum / (float)size.Height;
+                scale = (float)maximum / size.Height;
             }
             for (int i = 0; i < size.Width; i++)
             {
