@@ -40,10 +40,10 @@ namespace ICSyncPlaybackLib {
             System.Runtime.InteropServices.ComTypes.IConnectionPoint tmpConnectionPoint = null;
             // These bytes are the ID of the outgoing event interface, in the order
             // System.Guid(byte[]) expects; change them only together with that interface.
-            System.Guid g_IID_TEMP = new System.Guid(new byte[] {132,38,31,221,154,145,80,73,160,187,183,22,3,40,130,37});
+            System.Guid _IPlaybackTrackerEventsGuid = new System.Guid(new byte[] {132,38,31,221,154,145,80,73,160,187,183,22,3,40,130,37});
             // If the container has no matching connection point, the failing result is thrown as
             // an exception and both fields below stay unset.
-            m_ConnectionPointContainer.FindConnectionPoint(ref g_IID_TEMP, out tmpConnectionPoint);
+            m_ConnectionPointContainer.FindConnectionPoint(ref _IPlaybackTrackerEventsGuid, out tmpConnectionPoint);
             m_ConnectionPoint = tmpConnectionPoint;
             // The constructor does not call Init, so the connection point and the sink list are
             // null until Init has run.
